@@ -1,0 +1,9 @@
+#!/usr/bin/env bash
+# Builds the library and its tests, then runs the tests under mono, on a virtual X display, with
+# the per-user data folder in a temporary HOME.
+set -eu
+cd "$(dirname "$0")/.."
+dotnet build tests/Up2Date.Tests -nologo -v q
+out=tests/Up2Date.Tests/bin/Debug/net48
+export HOME=$(mktemp -d) MONO_IOMAP=all
+xvfb-run -a mono $out/xunit.console.exe $out/Up2Date.Tests.dll -noshadow
