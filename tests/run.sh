@@ -6,4 +6,4 @@ cd "$(dirname "$0")/.."
 dotnet build tests/Up2Date.Tests -nologo -v q
 out=tests/Up2Date.Tests/bin/Debug/net48
 export HOME=$(mktemp -d) MONO_IOMAP=all
-xvfb-run -a mono $out/xunit.console.exe $out/Up2Date.Tests.dll -noshadow
+xvfb-run -a -s "-screen 0 1280x1024x24" mono $out/xunit.console.exe $out/Up2Date.Tests.dll -noshadow
