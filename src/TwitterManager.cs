@@ -11,7 +11,7 @@ namespace Up2Date
     /// <summary>
     /// This is a wrapper class for the methods provided by the TwitterAPI class
     /// </summary>
-    class TwitterManager
+    public class TwitterManager
     {
         private TwitterAPI twitter;
         private string user;
@@ -216,10 +216,11 @@ namespace Up2Date
                 wreq.AllowWriteStreamBuffering = true;
                 wresp = (HttpWebResponse)wreq.GetResponse();
 
-                // The response stream is closed right after decoding, while GDI+ may still read
-                // from the source stream of a Bitmap later.
+                // GDI+ needs a Bitmap's source stream for the Bitmap's whole life, so the picture
+                // is copied into a Bitmap of its own before the stream is closed below.
                 if((mystream = wresp.GetResponseStream()) != null)
-                    bmp = new Bitmap(mystream);
+                    using (Bitmap source = new Bitmap(mystream))
+                        bmp = new Bitmap(source);
             }
             finally
             {
