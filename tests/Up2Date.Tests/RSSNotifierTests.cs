@@ -83,5 +83,22 @@ namespace Up2Date.Tests
             notifier.update();
             Assert.False(calls.TryTake(out items, 1000));
         }
+
+        [Fact]
+        public void PausedNotifierFetchesAgainOnlyWhenResumed()
+        {
+            Settings.instance.NotifyEventsOnStartup = true;
+            BlockingCollection<List<RSSNotifierEventArgs>> calls = new BlockingCollection<List<RSSNotifierEventArgs>>();
+            RSSNotifier notifier = Watch(WriteFeed(), calls);
+            notifier.start();
+            List<RSSNotifierEventArgs> items;
+            Assert.True(calls.TryTake(out items, 10000));
+
+            notifier.pause();
+            Assert.False(calls.TryTake(out items, 1000));
+            notifier.resume();
+            Assert.True(calls.TryTake(out items, 10000));
+            notifier.stop();
+        }
     }
 }
