@@ -21,20 +21,24 @@ namespace Up2Date.Tests
             return path;
         }
 
-        private static RSSNotifier Watch(string url, BlockingCollection<List<RSSNotifierEventArgs>> calls)
+        private readonly BlockingCollection<List<RSSNotifierEventArgs>> calls = new BlockingCollection<List<RSSNotifierEventArgs>>();
+
+        /// <summary>
+        /// Starts a notifier on a ten-minute interval whose listener puts each call into calls.
+        /// </summary>
+        private RSSNotifier Watch(string url, bool notifyOnStartup)
         {
+            Settings.instance.NotifyEventsOnStartup = notifyOnStartup;
             RSSNotifier notifier = new RSSNotifier("News", url, TimeSpan.FromMinutes(10), TimeSpan.FromMinutes(5));
             notifier.NotifierEventHandler = delegate(object sender, List<RSSNotifierEventArgs> e) { calls.Add(e); };
+            notifier.start();
             return notifier;
         }
 
         [Fact]
         public void FeedItemsReachTheListener()
         {
-            Settings.instance.NotifyEventsOnStartup = true;
-            BlockingCollection<List<RSSNotifierEventArgs>> calls = new BlockingCollection<List<RSSNotifierEventArgs>>();
-            RSSNotifier notifier = Watch(WriteFeed(), calls);
-            notifier.start();
+            RSSNotifier notifier = Watch(WriteFeed(), true);
             List<RSSNotifierEventArgs> items;
             Assert.True(calls.TryTake(out items, 10000));
             notifier.stop();
@@ -54,10 +58,7 @@ namespace Up2Date.Tests
         [Fact]
         public void UnreadableFeedNeverCallsTheListener()
         {
-            Settings.instance.NotifyEventsOnStartup = true;
-            BlockingCollection<List<RSSNotifierEventArgs>> calls = new BlockingCollection<List<RSSNotifierEventArgs>>();
-            RSSNotifier notifier = Watch(Path.Combine(Path.GetTempPath(), "no-such-feed.rss"), calls);
-            notifier.start();
+            RSSNotifier notifier = Watch(Path.Combine(Path.GetTempPath(), "no-such-feed.rss"), true);
             notifier.update();
             List<RSSNotifierEventArgs> items;
             Assert.False(calls.TryTake(out items, 1000));
@@ -67,10 +68,7 @@ namespace Up2Date.Tests
         [Fact]
         public void WithoutStartupNotificationNothingArrivesUntilUpdateAndStopEndsTheThread()
         {
-            Settings.instance.NotifyEventsOnStartup = false;
-            BlockingCollection<List<RSSNotifierEventArgs>> calls = new BlockingCollection<List<RSSNotifierEventArgs>>();
-            RSSNotifier notifier = Watch(WriteFeed(), calls);
-            notifier.start();
+            RSSNotifier notifier = Watch(WriteFeed(), false);
             List<RSSNotifierEventArgs> items;
             Assert.False(calls.TryTake(out items, 1000));
 
@@ -87,10 +85,7 @@ namespace Up2Date.Tests
         [Fact]
         public void PausedNotifierFetchesAgainOnlyWhenResumed()
         {
-            Settings.instance.NotifyEventsOnStartup = true;
-            BlockingCollection<List<RSSNotifierEventArgs>> calls = new BlockingCollection<List<RSSNotifierEventArgs>>();
-            RSSNotifier notifier = Watch(WriteFeed(), calls);
-            notifier.start();
+            RSSNotifier notifier = Watch(WriteFeed(), true);
             List<RSSNotifierEventArgs> items;
             Assert.True(calls.TryTake(out items, 10000));
 
