@@ -174,6 +174,10 @@ namespace Up2Date
 
                     while (!stopping)
                     {
+                        // A failed fetch or report is logged here, and the next wait below still
+                        // follows, so one error does not end the watch.
+                        try
+                        {
                         RssFeed feed = RssReader.GetFeed(url);
                         // A feed with an error message is skipped. The interval is left unchanged
                         // and the listener is not called.
@@ -235,10 +239,15 @@ namespace Up2Date
                             Logger.Log("RSSNotifier.RssThread Before Notification");
                             }
                         }
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Log("RSSNotifier.RssThread Exception:" + ex.Message);
+                        }
                     
                         // A wake-up while paused loops back into another wait, so only resume,
-                        // update or stop lets the next fetch run. Stop wakes the handle without
-                        // changing delay, so a paused notifier keeps waiting.
+                        // update or stop lets the next fetch run. Stop ends the wait even while
+                        // paused, and the outer loop then ends.
                         while (true)
                         {
                             // TimeSpan.MaxValue cannot be passed to WaitOne as a timeout, so the
@@ -251,7 +260,7 @@ namespace Up2Date
                             {
                                 wh.WaitOne(delay);
                             }
-                            if (delay != TimeSpan.MaxValue) break;
+                            if (delay != TimeSpan.MaxValue || stopping) break;
                         }
                     }
                 }

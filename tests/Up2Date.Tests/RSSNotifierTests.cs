@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using Xunit;
 
 namespace Up2Date.Tests
@@ -83,7 +85,22 @@ namespace Up2Date.Tests
         }
 
         [Fact]
-        public void PausedNotifierFetchesAgainOnlyWhenResumed()
+        public void ALinkThatIsNotAnAddressDoesNotEndTheWatch()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, Feed.Replace("http://localhost/1", "news/1"));
+            RSSNotifier notifier = Watch(path, true);
+            List<RSSNotifierEventArgs> items;
+            Assert.False(calls.TryTake(out items, 1000));
+
+            File.WriteAllText(path, Feed);
+            notifier.update();
+            Assert.True(calls.TryTake(out items, 10000));
+            notifier.stop();
+        }
+
+        [Fact]
+        public void PausedNotifierFetchesAgainOnlyWhenResumedAndStopsWhilePaused()
         {
             RSSNotifier notifier = Watch(WriteFeed(), true);
             List<RSSNotifierEventArgs> items;
@@ -93,7 +110,11 @@ namespace Up2Date.Tests
             Assert.False(calls.TryTake(out items, 1000));
             notifier.resume();
             Assert.True(calls.TryTake(out items, 10000));
+
+            notifier.pause();
             notifier.stop();
+            Thread thread = (Thread)typeof(RSSNotifier).GetField("rssThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(notifier);
+            Assert.True(thread.Join(5000));
         }
     }
 }
