@@ -117,11 +117,13 @@ namespace Up2Date
                 }
 
                 StreamWriter _StreamWriter = new StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Up2Date\\" + DATA_FILE_NAME);
-                string key = "YOUR_ENCRYPTION_KEY";
-                // The key must match the one Load picks; changing the protection setting or
-                // password between a save and the next load makes decryption fail.
-                if (Settings.instance.PasswordProtection) key = Settings.instance.Password;
-                _StreamWriter.Write(Utils.Encrypt(strData, key, true));
+                // Without password protection the data is kept under the user's own key (DPAPI).
+                // Changing the protection setting or password between a save and the next load
+                // makes decryption fail.
+                if (Settings.instance.PasswordProtection)
+                    _StreamWriter.Write(Utils.Encrypt(strData, Settings.instance.Password, true));
+                else
+                    _StreamWriter.Write(Utils.Protect(strData));
                 _StreamWriter.Close();
                 return true;
             }
@@ -153,10 +155,10 @@ namespace Up2Date
                     MemoryStream _MemoryStream = new MemoryStream(utf8Data.Length);
                     StreamWriter _StreamWriter = new StreamWriter(_MemoryStream);
                     
-                    string key = "YOUR_ENCRYPTION_KEY";
-                    if (Settings.instance.PasswordProtection) key = Settings.instance.Password;
-                    
-                    _StreamWriter.Write(Utils.Decrypt(utf8Data, key, true));
+                    if (Settings.instance.PasswordProtection)
+                        _StreamWriter.Write(Utils.Decrypt(utf8Data, Settings.instance.Password, true));
+                    else
+                        _StreamWriter.Write(Utils.Unprotect(utf8Data));
                     // Flush pushes buffered text into the memory stream before it is rewound and
                     // parsed.
                     _StreamWriter.Flush();

@@ -64,6 +64,29 @@ namespace Up2Date
             }
         }
 
+        /// <summary>
+        /// Encrypts under the current user's own key (DPAPI); gives Base64 text.
+        /// </summary>
+        public static string Protect(string text)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(text), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// Reverses Protect. Text saved before under the former built-in key still reads.
+        /// </summary>
+        public static string Unprotect(string text)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(text), null, DataProtectionScope.CurrentUser));
+            }
+            catch (CryptographicException)
+            {
+                return Decrypt(text, "YOUR_ENCRYPTION_KEY", true);
+            }
+        }
+
         private static Aes CreateAes(string key, bool useHashing)
         {
             Aes aes = Aes.Create();

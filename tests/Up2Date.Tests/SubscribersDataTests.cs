@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -35,7 +36,12 @@ namespace Up2Date.Tests
             Assert.Equal("alice", data.getSubscriber("Friends").UserName);
 
             Assert.True(SubscribersData.Save());
-            Assert.DoesNotContain("News", File.ReadAllText(DataFile));
+            string saved = File.ReadAllText(DataFile);
+            Assert.DoesNotContain("News", saved);
+            // Not under the former built-in key, which every copy of the program holds.
+            string plain = "";
+            try { plain = Utils.Decrypt(saved, "YOUR_ENCRYPTION_KEY", true); } catch (CryptographicException) { }
+            Assert.DoesNotContain("News", plain);
             data.getSubscribers().Clear();
             Assert.Equal(SubscribersData.LoadReasults.OK, SubscribersData.Load());
 
@@ -49,6 +55,12 @@ namespace Up2Date.Tests
             Assert.Equal("alice", account.UserName);
             Assert.Equal("secret", account.Password);
             Assert.Equal(TimeSpan.Zero, account.Refresh);
+
+            // A file saved under that key before still loads.
+            File.WriteAllText(DataFile, Utils.Encrypt(Utils.Unprotect(saved), "YOUR_ENCRYPTION_KEY", true));
+            data.getSubscribers().Clear();
+            Assert.Equal(SubscribersData.LoadReasults.OK, SubscribersData.Load());
+            Assert.Equal(2, data.getSubscribers().Count);
         }
 
         [Fact]
