@@ -85,7 +85,7 @@ namespace Up2Date
 
         /// <summary>
         /// Fetches the whole friends list once as XML and caches it for getFriendInfo; on failure
-        /// the cache may stay null or hold an empty document.
+        /// the cache is left null, so the next lookup fetches again.
         /// </summary>
         public void loadFreindInfo()
         {
@@ -100,6 +100,7 @@ namespace Up2Date
             catch (Exception e)
             {
                 Logger.Log("TwitterManager.loadFreindInfo Exception:" + e.Message);
+                this.friendsXmlDoc = null;
             }
             finally
             {
