@@ -50,7 +50,7 @@ namespace Up2Date
 
                 // A zero refresh selects automatic mode, where the wait starts from the given
                 // smart interval and adapts after each fetch.
-                if (refresh == TimeSpan.FromMilliseconds(0))
+                if (refresh == TimeSpan.Zero)
                 {
                     delay = currentSmartRefresh;
                 }
@@ -86,7 +86,7 @@ namespace Up2Date
             try
             {
                 Logger.Log("RSSNotifier.update Start");
-                delay = TimeSpan.FromMilliseconds(0);
+                delay = TimeSpan.Zero;
                 wh.Set();
                 // The first Set lets the thread leave its wait with a zero delay and fetch at
                 // once. The pause gives it time to do so before delay is set back and the second
@@ -139,7 +139,7 @@ namespace Up2Date
             try
             {
                 Logger.Log("RSSNotifier.resume Start");
-                if (refresh == TimeSpan.FromMilliseconds(0))
+                if (refresh == TimeSpan.Zero)
                 {
                     // Resume uses the latest smart interval, so a pause does not reset the
                     // automatic interval.
@@ -181,39 +181,35 @@ namespace Up2Date
                         RssFeed feed = RssReader.GetFeed(url);
                         // A feed with an error message is skipped. The interval is left unchanged
                         // and the listener is not called.
-                        if ((feed.ErrorMessage == null || feed.ErrorMessage == ""))
+                        if (feed.ErrorMessage == null || feed.ErrorMessage == "")
                         {
                             Logger.Log("RSSNotifier.RssThread Got RSS Feed");
-                            if (refresh == TimeSpan.FromMilliseconds(0))
+                            if (refresh == TimeSpan.Zero)
                             {
                                 // Only whether any unseen item exists matters, so the count stops
                                 // at one and the loop breaks on the first unseen guid.
-                                int unkonwn = 0; // we will consider unknown messages in the RSS 
+                                int unknown = 0; // we will consider unknown messages in the RSS 
                                 
                                 foreach (RssItem item in feed.Items)
                                 {
                                     if(! MessgesCache.Instance.exists(item.Guid)) {
-                                        unkonwn ++;
+                                        unknown ++;
                                         break;
                                     }
                                 }
 
                             
-                                if(unkonwn > 0) {
+                                if(unknown > 0) {
                                     // An unseen item halves the interval, floored at one minute.
                                     // Example: 5 minutes becomes 2.5, and 1.5 becomes 1.
-                                    double min = currentSmartRefresh.TotalMinutes / 2;
-
-
-                                    currentSmartRefresh = TimeSpan.FromMinutes(min) ;
+                                    currentSmartRefresh = TimeSpan.FromMinutes(currentSmartRefresh.TotalMinutes / 2);
                                     if(currentSmartRefresh < TimeSpan.FromMinutes(1)) {
                                         currentSmartRefresh = TimeSpan.FromMinutes(1);
                                     }
                                 } else {
                                     // No unseen item doubles the interval, capped at 14 days.
                                     // Example: 10 days becomes 20, then is held at 14.
-                                    double min = currentSmartRefresh.TotalMinutes * 2;
-                                    currentSmartRefresh = TimeSpan.FromMinutes(min);
+                                    currentSmartRefresh = TimeSpan.FromMinutes(currentSmartRefresh.TotalMinutes * 2);
                                     if(currentSmartRefresh > TimeSpan.FromDays(14)) {
                                         currentSmartRefresh = TimeSpan.FromDays(14);
                                     }
