@@ -102,8 +102,7 @@ namespace Up2Date
                 // count is the number of other active notices; each stacks one (toolHeight + 5)
                 // step higher. With a 1080-high screen, 374x85 form and none other: X = 1920 - 374
                 // = 1546, Y = 1080 - 85 - 50 = 945.
-                int count = 0;
-                count = activeNotifiers.Count - 1;
+                int count = activeNotifiers.Count - 1;
                 int toolHeight = this.Height;
                 if (count > 0)
                 {
@@ -247,7 +246,7 @@ namespace Up2Date
                     activeNotifiers.Add(notifierForm);
 
                     // A message of more than three '\n'-separated lines gets the taller form.
-                    notifierForm.Initialize((lines.Length > 3)); // eðer mesaj 3. satýrdan daha fazla ise...
+                    notifierForm.Initialize(lines.Length > 3); // eðer mesaj 3. satýrdan daha fazla ise...
 
                     notifierForm.txtMessage.Lines = lines;
                     notifierForm.label.Text = nd.strLabel;
