@@ -69,8 +69,7 @@ namespace Up2Date
             {
                 Logger.Log("TwitterManager.getFriendsTimeLine Start");
                 // Returns null on any failure.
-                XmlDocument doc = this.twitter.GetFriendsTimelineAsRSS(this.user, this.password);
-                return doc;
+                return this.twitter.GetFriendsTimelineAsRSS(this.user, this.password);
             }
             catch (Exception e)
             {
@@ -139,7 +138,6 @@ namespace Up2Date
                         {
                             string friendNickName = null;
                             string friendScreenName = null;
-                            Bitmap img = null;
                             string url = null;
 
                             for (int j = 0; j < users.ChildNodes[i].ChildNodes.Count; j++)
@@ -177,9 +175,7 @@ namespace Up2Date
                             {
                                 // A failing or non-image download throws and makes the whole
                                 // lookup return null.
-                                img = LoadPicture(url);
-                                TwitterFriendInfo info = new TwitterFriendInfo(friendScreenName, friendNickName, img);
-                                return info;
+                                return new TwitterFriendInfo(friendScreenName, friendNickName, LoadPicture(url));
                             }
                         }
                     }
