@@ -55,14 +55,12 @@ namespace Up2Date
         /// </summary>
         public void addSubscriber(Subscriber.SubscribersType type, string subject, string userName, string password, TimeSpan refresh)
         {
-            Subscriber newSubscriber = new Subscriber(type, subject, userName, password, refresh);
-            subscribers.Add(newSubscriber);
+            subscribers.Add(new Subscriber(type, subject, userName, password, refresh));
         }
 
         public void addSubscriber(Subscriber.SubscribersType type, string subject, string url, TimeSpan refresh)
         {
-            Subscriber newSubscriber = new Subscriber(type, subject, url, refresh);
-            subscribers.Add(newSubscriber);
+            subscribers.Add(new Subscriber(type, subject, url, refresh));
         }
 
         /// <summary>
